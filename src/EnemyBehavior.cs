@@ -29,11 +29,10 @@ public class EnemyBehavior : MonoBehaviour
         //Rotates the enemy towards the player
         transform.LookAt(playerTransformPosition);
 
-        // PlayerInRange is evaluated but its result is not used here, and canFire only changes in
-        // FireCooldown.
-        if(canFire)
+        // canFire only changes in FireCooldown.
+        if(canFire && PlayerInRange())
         {
-            PlayerInRange();
+            FireAtPlayer();
         }
     }
 
@@ -48,6 +47,13 @@ public class EnemyBehavior : MonoBehaviour
         // transform.rotation.x is a quaternion component, not a degree angle.
         Quaternion bulletRotation1 = Quaternion.Euler(transform.rotation.x + bulletAngle, 0, 0);
         Quaternion bulletRotation2 = Quaternion.Euler(transform.rotation.x - bulletAngle, 0, 0);
+
+        GameObject bullet1 = Instantiate(bulletPrefab, transform.position, transform.rotation * bulletRotation1);
+        bullet1.GetComponent<BulletBehavior>().enemyBehavior = this;
+        GameObject bullet2 = Instantiate(bulletPrefab, transform.position, transform.rotation * bulletRotation2);
+        bullet2.GetComponent<BulletBehavior>().enemyBehavior = this;
+
+        StartCoroutine(FireCooldown());
     }
 
     private void OnTriggerEnter(Collider other)

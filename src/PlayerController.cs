@@ -191,12 +191,14 @@ public class PlayerController : MonoBehaviour
             SetJumpImage();
             SetSpeedBoostImage();
             SetGravityOffImage();
+            SetGrappleImage();
         }
         else
         {
             jumpCounterImage.enabled = false;
             speedBoostImage.enabled = false;
             gravityOffImage.enabled = false;
+            grappleImage.enabled = false;
         }
 
         // Grappling refills at least one jump so the player can leap off the rope.
@@ -254,6 +256,7 @@ public class PlayerController : MonoBehaviour
         else
         {
             gravityOffImage.enabled = false;
+            grappleImage.enabled = false;
         }
     }
 
