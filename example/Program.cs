@@ -86,6 +86,9 @@ public static class Program
         var wall = Collide(new GameObject("TutorialWall") { tag = "Ground", layer = BlockLayer }, 10, false);
         wall.transform.position = new Vector3(500, 0, 10);
         Collide(new GameObject("Start") { tag = "Start" }, 2, true).transform.position = new Vector3(505, 0, 0);
+
+        // The scene's first frame: Awake and Start, the map spawned.
+        Engine.Frame(0.02f, new string[0]);
     }
 
     /// <summary>Runs one line of input (see README) and returns the state after it.</summary>
@@ -107,10 +110,10 @@ public static class Program
                 case "look":
                     PlayerController.Instance.OnLook(new InputAction.CallbackContext(new Vector2(float.Parse(parts[1]), float.Parse(parts[2]))));
                     break;
-                case "touch":
+                case "touch" when Find(parts[1]) && Find(parts[2]):
                     Engine.Touch(Find(parts[1]), Find(parts[2]));
                     break;
-                case "leave":
+                case "leave" when Find(parts[1]) && Find(parts[2]):
                     Engine.Leave(Find(parts[1]), Find(parts[2]));
                     break;
                 case "ResetMap":

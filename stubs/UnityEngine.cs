@@ -405,6 +405,7 @@ namespace UnityEngine
         /// <summary>Both sides hear of it: the other's collider when either is a trigger, else a Collision.</summary>
         static void Contact(GameObject a, GameObject b, string phase)
         {
+            StartPending();
             Collider colliderA = a.GetComponent<Collider>(), colliderB = b.GetComponent<Collider>();
             bool trigger = colliderA.isTrigger || colliderB.isTrigger;
             Send(a, (trigger ? "OnTrigger" : "OnCollision") + phase, trigger ? colliderB : new Collision { gameObject = b });
@@ -421,14 +422,7 @@ namespace UnityEngine
             Time.time += Time.deltaTime;
             Input.heldBefore = Input.held;
             Input.held = new HashSet<string>(held);
-            while (pending.Count > 0)
-            {
-                var starting = pending.ToList();
-                pending.Clear();
-                starting.ForEach(behaviour => Call(behaviour, "Awake"));
-                starting.ForEach(behaviour => Call(behaviour, "Start"));
-                starting.ForEach(behaviour => behaviour.started = true);
-            }
+            StartPending();
             if (Time.timeScale > 0)
             {
                 Broadcast("FixedUpdate");
@@ -454,6 +448,19 @@ namespace UnityEngine
             {
                 destroys.Remove(due);
                 DestroyNow(due.target);
+            }
+        }
+
+        /// <summary>New behaviours get Awake, then Start, before their first Update or contact.</summary>
+        static void StartPending()
+        {
+            while (pending.Count > 0)
+            {
+                var starting = pending.ToList();
+                pending.Clear();
+                starting.ForEach(behaviour => Call(behaviour, "Awake"));
+                starting.ForEach(behaviour => Call(behaviour, "Start"));
+                starting.ForEach(behaviour => behaviour.started = true);
             }
         }
 
