@@ -256,7 +256,6 @@ public class PlayerController : MonoBehaviour
         else
         {
             gravityOffImage.enabled = false;
-            grappleImage.enabled = false;
         }
     }
 
