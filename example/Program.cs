@@ -110,11 +110,8 @@ public static class Program
                 case "look":
                     PlayerController.Instance.OnLook(new InputAction.CallbackContext(new Vector2(float.Parse(parts[1]), float.Parse(parts[2]))));
                     break;
-                case "touch" when Find(parts[1]) && Find(parts[2]):
-                    Engine.Touch(Find(parts[1]), Find(parts[2]));
-                    break;
-                case "leave" when Find(parts[1]) && Find(parts[2]):
-                    Engine.Leave(Find(parts[1]), Find(parts[2]));
+                case "touch" or "leave" when Find(parts[1]) is GameObject a && Find(parts[2]) is GameObject b:
+                    (parts[0] == "touch" ? (Action<GameObject, GameObject>)Engine.Touch : Engine.Leave)(a, b);
                     break;
                 case "ResetMap":
                     spawner.ResetMap();
