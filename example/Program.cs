@@ -47,7 +47,7 @@ public static class Program
             .Select(tag => Prefab(tag, tag, BlockLayer, 4, tag == "SpeedBlock" || tag == "GravityBlock"));
 
         // The spawner first, so that its Start runs before PlayerController's. Its box lies around
-        // the start location, far from the prefabs' own positions that the spacing is checked against.
+        // the start location.
         spawner = Add<RandomObjectSpawner>(new GameObject("Spawner"), ("myObjects", blocks.Append(disappearing).Append(enemy).ToArray()),
             ("collectiblePrefab", collectible), ("collectibleCount", 3f), ("maxGameObjectCount", 21f), ("minSpacing", 2f),
             ("collectibleVerticalPlacement", 2f), ("objectXMinSpace", -20f), ("objectXMaxSpace", 20f),

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -6,6 +7,7 @@ using UnityEngine;
 public class GroundCheck : MonoBehaviour
 {
     public PlayerController playerController;
+    private readonly List<Collider> groundColliders = new List<Collider>();
     private void OnTriggerEnter(Collider other)
     {
         // The player's own collider must not count as ground.
@@ -24,12 +26,13 @@ public class GroundCheck : MonoBehaviour
             return;
         }
 
+        groundColliders.Add(other);
         playerController.SetGrounded(true);
     }
 
     /// <summary>
-    /// Any exit, even from an enemy or bullet ignored on entry, clears grounded, and one exit
-    /// clears it while still over another surface.
+    /// Leaving the last surface still touched clears grounded; exits from what was ignored on
+    /// entry, and from one of two surfaces, don't.
     /// </summary>
     private void OnTriggerExit(Collider other)
     {
@@ -38,6 +41,11 @@ public class GroundCheck : MonoBehaviour
             return;
         }
 
-        playerController.SetGrounded(false);
+        // Destroyed surfaces send no exit, so they are dropped here too.
+        groundColliders.RemoveAll(ground => ground == other || ground == null);
+        if (groundColliders.Count == 0)
+        {
+            playerController.SetGrounded(false);
+        }
     }
 }

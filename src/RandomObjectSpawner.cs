@@ -23,6 +23,7 @@ public class RandomObjectSpawner : MonoBehaviour
     public float objectYMaxSpace;
     public float objectZMinSpace;
     public float objectZMaxSpace;
+    private const int maxSpawnAttempts = 100;
 
     // Start is called before the first frame update
     private void Start()
@@ -47,6 +48,10 @@ public class RandomObjectSpawner : MonoBehaviour
         {
             Destroy(enemyInList);
         }
+
+        // Cleared so the new map's spacing is checked against its own objects only.
+        blockObjectList.Clear();
+        enemyObjectList.Clear();
         
         // Without clearing the count, CreateMap's loop would exit at once and spawn nothing.
         gameObjectCount = 0;
@@ -62,7 +67,7 @@ public class RandomObjectSpawner : MonoBehaviour
         {
             for (int i = 0; i < myObjects.Length; i++)
             {
-                Vector3 randomSpawnPosition = GetRandomSpawnPosition(i);
+                Vector3 randomSpawnPosition = GetRandomSpawnPosition(0);
                 Vector3 randomAngles = GetRandomizedAngles();
 
                 gameObjectCount++;
@@ -91,19 +96,21 @@ public class RandomObjectSpawner : MonoBehaviour
         enemyObjectList.Add(spawnedCollectible);
     }
 
-    Vector3 GetRandomSpawnPosition(int index)
+    Vector3 GetRandomSpawnPosition(int attempt)
     {
         Vector3 randomSpawnPosition = new Vector3(Random.Range(objectXMinSpace, objectXMaxSpace), Random.Range(objectYMinSpace, objectYMaxSpace), Random.Range(objectZMinSpace, objectZMaxSpace));
 
-        // Spacing is checked against the prefab assets' own positions, not the instances already
-        // spawned.
-        for (int i = 0; i < index; i++)
+        // Spacing is checked against the objects already spawned.
+        for (int i = 0; i < blockObjectList.Count; i++)
         {
-            if (Vector3.Distance(randomSpawnPosition, myObjects[i].transform.position) < minSpacing)
+            if (Vector3.Distance(randomSpawnPosition, blockObjectList[i].transform.position) < minSpacing)
             {
-                // Retries by recursion until a spot passes; if no spot can ever pass, this never
-                // returns.
-                randomSpawnPosition = GetRandomSpawnPosition(index);
+                // Retries by recursion until a spot passes; in a box too full for any spot to pass,
+                // the last try is kept.
+                if (attempt < maxSpawnAttempts)
+                {
+                    randomSpawnPosition = GetRandomSpawnPosition(attempt + 1);
+                }
                 break;
             }
         }

@@ -26,6 +26,15 @@ public class JobTests
         Assert.Equal("3", Player.collectibleText.text);
         Assert.Equal("0", Text(true));
         Assert.Equal("0.12", Text(false));
+        var spawner = Program.Find("Spawner").GetComponent<RandomObjectSpawner>();
+        spawner.minSpacing = 6;
+        Run("ResetMap");
+        var spawned = Engine.Objects.Where(o => (o.layer == 9 || o.CompareTag("Enemy")) && o.transform.position.y >= 20).ToList();
+        Assert.Equal(21, spawned.Count);
+        Assert.All(spawned, a => Assert.All(spawned.Where(b => b != a), b => Assert.True(Vector3.Distance(a.transform.position, b.transform.position) >= 6)));
+        spawner.minSpacing = 100;
+        Run("ResetMap");
+        Assert.Equal(3, Count("Collectible"));
     }
 
     [Fact]
@@ -265,6 +274,8 @@ public class JobTests
     {
         Run("touch:Player,Start", "touch:GroundCheck,Player touch:GroundCheck,Enemy touch:GroundCheck,Bullet");
         Assert.False(Player.isGrounded);
+        Run("touch:GroundCheck,Ground touch:GroundCheck,JumpBlock", "leave:GroundCheck,Enemy leave:GroundCheck,Bullet leave:GroundCheck,JumpBlock");
+        Assert.True(Player.isGrounded);
     }
 
     [Fact]
