@@ -51,7 +51,6 @@ public class RandomObjectSpawner : MonoBehaviour
 
         // Cleared so the new map's spacing is checked against its own objects only.
         blockObjectList.Clear();
-        enemyObjectList.Clear();
         
         // Without clearing the count, CreateMap's loop would exit at once and spawn nothing.
         gameObjectCount = 0;
