@@ -333,15 +333,15 @@ public class PlayerController : MonoBehaviour
         //Non Airborne
         if (isGrounded)
         {
-            Vector3 testVar = new Vector3(hmove, 0, vmove);
+            Vector3 targetVelocity = new Vector3(hmove, 0, vmove);
 
-            testVar *= playerCurrentSpeed;
+            targetVelocity *= playerCurrentSpeed;
 
-            testVar = transform.TransformDirection(testVar);
+            targetVelocity = transform.TransformDirection(targetVelocity);
 
             // Force is proportional to the velocity gap: at target speed almost none is added,
             // from rest it is largest.
-            Vector3 modifiedMove = (testVar - playerRigidBody.velocity);
+            Vector3 modifiedMove = (targetVelocity - playerRigidBody.velocity);
 
             playerRigidBody.AddForce(modifiedMove * playerMovementMultiplier, ForceMode.Acceleration);
 
@@ -355,13 +355,13 @@ public class PlayerController : MonoBehaviour
         //Airborne
         else
         {
-            Vector3 testVar = new Vector3(hmove, 0, vmove);
+            Vector3 targetVelocity = new Vector3(hmove, 0, vmove);
 
-            testVar *= playerCurrentSpeed;
+            targetVelocity *= playerCurrentSpeed;
 
-            testVar = transform.TransformDirection(testVar);
+            targetVelocity = transform.TransformDirection(targetVelocity);
 
-            Vector3 updatedMove = (testVar - playerRigidBody.velocity);
+            Vector3 updatedMove = (targetVelocity - playerRigidBody.velocity);
 
             // Vertical part removed so air control cannot cancel falling or jumping.
             updatedMove = new Vector3(updatedMove.x, 0, updatedMove.z);
