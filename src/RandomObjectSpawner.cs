@@ -8,7 +8,7 @@ using UnityEngine;
 public class RandomObjectSpawner : MonoBehaviour
 {
     private List<GameObject> blockObjectList;
-    private List<GameObject> enemyObjectList;
+    private List<GameObject> collectibleObjectList;
     public GameObject[] myObjects;
     public GameObject collectiblePrefab;
     public EnemyBehavior enemyBehavior;
@@ -29,7 +29,7 @@ public class RandomObjectSpawner : MonoBehaviour
     private void Start()
     {
         blockObjectList = new List<GameObject>();
-        enemyObjectList = new List<GameObject>();
+        collectibleObjectList = new List<GameObject>();
         CreateMap();
 
         // Read by PlayerController.Start, so this Start must run first for the counter to begin
@@ -44,9 +44,9 @@ public class RandomObjectSpawner : MonoBehaviour
             Destroy(objectInList);
         }
 
-        foreach (var enemyInList in enemyObjectList)
+        foreach (var collectibleInList in collectibleObjectList)
         {
-            Destroy(enemyInList);
+            Destroy(collectibleInList);
         }
 
         // Cleared so the new map's spacing is checked against its own objects only.
@@ -91,8 +91,8 @@ public class RandomObjectSpawner : MonoBehaviour
     void CreateCollectibles(Vector3 randomSpawnPosition)
     {
         GameObject spawnedCollectible = Instantiate(collectiblePrefab, randomSpawnPosition + new Vector3(0, collectibleVerticalPlacement, 0), Quaternion.identity);
-        // Collectibles share enemyObjectList, so ResetMap destroys them with the second loop.
-        enemyObjectList.Add(spawnedCollectible);
+        // Tracked so ResetMap destroys them with the map.
+        collectibleObjectList.Add(spawnedCollectible);
     }
 
     Vector3 GetRandomSpawnPosition(int attempt)
