@@ -99,7 +99,7 @@ public class BulletBehavior : MonoBehaviour
             // centres.
             Vector3 direction = other.transform.position - transform.position;
 
-            playerRigidBody.velocity = new Vector3(0, 0, 0);
+            playerRigidBody.velocity = Vector3.zero;
             playerRigidBody.AddForce(direction * bulletImpactForce, ForceMode.Impulse);
         }
         else
